@@ -1,0 +1,16 @@
+using System;
+using Agilent.TMFramework.ComponentModel;
+using Agilent.TMFramework.ResultsManagement;
+using Agilent.TMFramework.Sequencing;
+
+namespace Agilent.TMFramework.ComponentModel.Utility {
+    #region TmExecutableChildStateChangeEventHandler
+
+    /// <summary>
+    /// Delegate for TmExecutableChildStateChangeE event that may be bound to a TmExecutableChildStateChange event handler 
+    /// callback function signature.
+    /// </summary>
+    public delegate void TmExecutableChildStateChangeEventHandler(object sender, TmExecutableChildStateChangeEventArgs data);
+
+    #endregion
+}
