@@ -60,9 +60,10 @@ namespace Agilent.TMFramework.Sequencing {
                     // end of the list yet.
                     if (sequenceItem == null) break;
                     RunSequenceItem(sequenceItem);
-                    // Each item's outcome is folded into the running outcome of this control, so
-                    // StopNow judges the result of all items so far and not only the last one.
-                    SetOutcome(ItemOutcomeImpact(sequenceItem.Outcome, this.Outcome));
+                    // Each outcome of an item that ran is folded into the running outcome of this
+                    // control, so StopNow judges the result of all items so far and not only the
+                    // last one. A skipped item keeps its None, which would count as Aborted.
+                    if (ItemShouldRun(sequenceItem)) SetOutcome(ItemOutcomeImpact(sequenceItem.Outcome, this.Outcome));
                     if (this.StopNow(this.Outcome, this.State)) break;
                     sequenceItem = GetNextSequenceItem();
                 }
@@ -72,7 +73,7 @@ namespace Agilent.TMFramework.Sequencing {
 
             // If no item moved the outcome away from Running, including when no item ran at all,
             // the control counts as passed.
-            if (this.Outcome == Outcome.Running) SetOutcome(Outcome.Passed);
+            if (this.Outcome == Outcome.Running) SetOutcome(Outcome.Pass);
             
             // Cleanup starts from the same sequence and index as the run, and it is skipped when
             // the loop above throws.

@@ -173,9 +173,9 @@ namespace Agilent.TMFramework.Sequencing {
                 m_exception = null;
                 m_ignoreException = false;
 
-                // A try child left in Done from an earlier run is cleared first so that it can run
+                // A try child left Ended by an earlier run is cleared first so that it can run
                 // again.
-                if (m_tryFlowControl.State == TmState.Done) m_tryFlowControl.Clear();
+                if (m_tryFlowControl.State == TmExecutableState.Ended) m_tryFlowControl.Clear();
             
                 RunChildSerialFlowControl(m_tryFlowControl, s_trySequenceName);
                 

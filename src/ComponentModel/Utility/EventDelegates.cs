@@ -13,4 +13,13 @@ namespace Agilent.TMFramework.ComponentModel.Utility {
     public delegate void TmExecutableChildStateChangeEventHandler(object sender, TmExecutableChildStateChangeEventArgs data);
 
     #endregion
+
+    #region TmExecutableStateChangeEventHandler
+
+    /// <summary>
+    /// Delegate for the StateChanged event of an executable.
+    /// </summary>
+    public delegate void TmExecutableStateChangeEventHandler(object sender, TmExecutableStateChangeEventArgs e);
+
+    #endregion
 }
