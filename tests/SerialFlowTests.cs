@@ -48,6 +48,10 @@ namespace Sequencing.Tests
 				Assert.Equal(8, log.Lines.Count);
 				Assert.Equal(log.StartOf("Flow"), log.Lines[0]);
 				Assert.Contains(" End [", log.Lines[7]);
+
+				// An inconclusive run completed normally.
+				Make.Flow("Unsure", Make.Exe("U", Outcome.Inconclusive)).Run();
+				Assert.StartsWith("Normal", log.EndOf("U"));
 			}
 		}
 
@@ -109,11 +113,13 @@ namespace Sequencing.Tests
 			events.Clear();
 			oldItem.Run();
 			Assert.Empty(events);
+			// Storing the same list again keeps its items, with their events hooked once.
+			flow.ReplaceSequenceItemList("Items", (SequenceItemCollection)flow.Sequences["Items"]);
 
 			flow.Run();
 			Assert.Equal(1, c.Runs);
 			Assert.Equal(2, a.Runs);
-			Assert.Contains("C Ended", events);
+			Assert.Single(events, "C Ended");
 		}
 
 		[Fact]

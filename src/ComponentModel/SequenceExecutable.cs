@@ -164,10 +164,10 @@ namespace Agilent.TMFramework.ComponentModel
 				case Outcome.Fail:
 				case Outcome.ConditionallyPassed:
 				case Outcome.ConditionallyFailed:
+				case Outcome.Inconclusive:
 					return ResultsExecutionStatus.Normal;
 
-				// Any outcome not listed, including DidNotRun and Inconclusive, is reported as
-				// Aborted.
+				// Any outcome not listed, including DidNotRun, is reported as Aborted.
 				default:
 					return ResultsExecutionStatus.Aborted;
 		    }

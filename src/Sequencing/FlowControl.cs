@@ -710,8 +710,10 @@ namespace Agilent.TMFramework.Sequencing
 					// target compare equal.
 					item.ChildStateChanged -= new TmExecutableChildStateChangeEventHandler(SequenceItemEventListener);
 				}
-				// The old list object itself is emptied, so anyone still holding it sees no items.
-				prevList.Clear();
+				// The old list object itself is emptied, so anyone still holding it sees no items,
+				// unless it is the list being stored again.
+				if (prevList != newList)
+					prevList.Clear();
 			}
 
 			// set the newly provided list to be the new list.
