@@ -772,9 +772,9 @@ namespace Agilent.TMFramework.Sequencing
 			{
 				if (childRunPolicyOverride != null)
 					childRunPolicyOverride.Reset();
+				m_currentChildFlowControl = null;
+				m_currentSequenceName = String.Empty;
 			}
-			m_currentChildFlowControl = null;
-			m_currentSequenceName = String.Empty;
 		}
 
 		protected void ClearChildSerialFlowControl( SerialFlowControl childFlowControl )

@@ -187,7 +187,9 @@ namespace Agilent.TMFramework.Sequencing {
                 m_exception = exception;
                 
                 // An exception thrown by the Catch sequence itself propagates from here, and the
-                // original exception is not rethrown.
+                // original exception is not rethrown. A catch child left Ended by an earlier run is
+                // cleared first, as the try child is.
+                if (m_catchFlowControl.State == TmExecutableState.Ended) m_catchFlowControl.Clear();
                 RunChildSerialFlowControl(m_catchFlowControl, s_catchSequenceName);
                 
                 // The outcome of the Catch sequence replaces the outcome of the Try sequence.
