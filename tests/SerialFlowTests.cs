@@ -156,7 +156,7 @@ namespace Sequencing.Tests
 			flow.Dispose();
 			flow.Dispose();
 			Assert.Equal(2, disposed);
-			Assert.Throws<ObjectExposeException>(() => first.Run());
+			Assert.Throws<ObjectDisposedException>(() => first.Run());
 		}
 	}
 }

@@ -167,7 +167,7 @@ namespace Agilent.TMFramework.Sequencing
             // it.
             if (m_disposeCount > 0)
             {
-                throw new ComponentModel.Exceptions.ObjectExposeException("Run called after disposing the sequence item.");
+                throw new ComponentModel.Exceptions.ObjectDisposedException("Run called after disposing the sequence item.");
             }
 
             lock (m_synchLock)
