@@ -766,7 +766,7 @@ namespace Agilent.TMFramework.Sequencing
 				// finally, even if the child run throws.
 				if (RunPolicy != String.Empty)
 					childRunPolicyOverride = new PolicyOverride(RunPolicy, true);
-				((TmExecutable)childFlowControl).Run();
+				childFlowControl.Run();
 			}
 			finally
 			{
@@ -784,7 +784,7 @@ namespace Agilent.TMFramework.Sequencing
 				//ready to run AND ended...
 				if( (childFlowControl.State == TmExecutableState.Uninitialized) || (childFlowControl.State == TmExecutableState.Ended) ) 
 				{
-					((TmComponent)childFlowControl).Clear();
+					childFlowControl.Clear();
 				}
 			}
 

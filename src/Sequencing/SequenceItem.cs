@@ -481,8 +481,8 @@ namespace Agilent.TMFramework.Sequencing
         public override string ToString()
         {
             string display = String.Format("{0} State = '{1}', Outcome = '{2}'",
-                ReportingName, ((TmExecutableState)State).ToString(),
-                ((Outcome)Outcome).ToString());
+                ReportingName, State.ToString(),
+                Outcome.ToString());
             return display;
         }
 	}

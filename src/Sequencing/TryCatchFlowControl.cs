@@ -139,16 +139,16 @@ namespace Agilent.TMFramework.Sequencing {
             // Each child serial control runs the Try or Catch list as its own item sequence, which
             // keeps the results of the two lists apart.
             m_tryFlowControl.ReplaceSequenceItemList(s_itemSequenceName, (SequenceItemCollection) Sequences[s_trySequenceName]);
-            ((Agilent.TMFramework.ComponentModel.TmComponent)m_tryFlowControl).ReportingName = s_trySequenceName;
-            ((Agilent.TMFramework.ComponentModel.TmComponent)m_tryFlowControl).Locator = ResultsHelper.AppendFieldPath(this.Locator, s_trySequenceName);
+            m_tryFlowControl.ReportingName = s_trySequenceName;
+            m_tryFlowControl.Locator = ResultsHelper.AppendFieldPath(this.Locator, s_trySequenceName);
             // The child events are registered here and unregistered in Dispose, so they only need
             // pairing when a child is replaced.
             RegisterChildFlowControlEvents(m_tryFlowControl);
 
             m_catchFlowControl = new SerialFlowControl();
             m_catchFlowControl.ReplaceSequenceItemList(s_itemSequenceName, (SequenceItemCollection) Sequences[s_catchSequenceName]);
-            ((Agilent.TMFramework.ComponentModel.TmComponent)m_catchFlowControl).ReportingName = s_catchSequenceName;
-            ((Agilent.TMFramework.ComponentModel.TmComponent)m_catchFlowControl).Locator = ResultsHelper.AppendFieldPath(this.Locator, s_catchSequenceName);
+            m_catchFlowControl.ReportingName = s_catchSequenceName;
+            m_catchFlowControl.Locator = ResultsHelper.AppendFieldPath(this.Locator, s_catchSequenceName);
             RegisterChildFlowControlEvents(m_catchFlowControl);
 
         }
