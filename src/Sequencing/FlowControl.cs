@@ -256,7 +256,7 @@ namespace Agilent.TMFramework.Sequencing
 		{
 			m_currentSequence = null;
 
-			m_nextSequenceItemIndex = 0;
+			m_nextSequenceItemIndex = s_startItemIndex;
 			m_currentSequenceName = String.Empty;
 
 			m_currentSequenceItem = null;

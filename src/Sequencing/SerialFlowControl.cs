@@ -36,7 +36,7 @@ namespace Agilent.TMFramework.Sequencing {
         protected override void UserClear(bool toUnassembled) {
             // Resets the start point to the first item so that a later run after a clear starts
             // from the beginning instead of where the last run stopped.
-            this.SetStartPoint(s_itemSequenceName, 0);
+            this.SetStartPoint(s_itemSequenceName, s_startItemIndex);
             base.UserClear(toUnassembled);
         }
 
@@ -82,11 +82,11 @@ namespace Agilent.TMFramework.Sequencing {
 
 
         protected override void UserCleanup() {
-            CleanupFromItem(s_itemSequenceName, 0);
+            CleanupFromItem(s_itemSequenceName, s_startItemIndex);
 		}
 
         protected override void UserRun() {
-            RunFromItem(s_itemSequenceName, 0);
+            RunFromItem(s_itemSequenceName, s_startItemIndex);
         }
 
         #endregion
