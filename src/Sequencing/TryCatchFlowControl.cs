@@ -206,8 +206,7 @@ namespace Agilent.TMFramework.Sequencing {
 			// This function can be called multiple times, so (for re-entrancy) we'll use 
 			// the interlocked function, which is a mutually exclusive function.
 
-			int retVal = Interlocked.Increment(ref m_tryCatchDisposeCount);
-			if (retVal != 1) return;
+			if (Interlocked.Increment(ref m_tryCatchDisposeCount) != 1) return;
 
 			if (disposing) {
                 if (m_tryFlowControl != null) {
